@@ -24,8 +24,8 @@ namespace eHPanel.Core
 			try
 			{
 				string file = Path.Combine(batchPath, "cron_continuo.php");
-				// Output is redirected but never read, so the PHP script's output is not shown in
-				// a console window.
+				// Output is redirected, so the PHP script's output is not shown in a console window,
+				// and read to its end so that a full pipe cannot block the script.
 				Process process = Process.Start(new ProcessStartInfo()
 				{
 					FileName = phpPath,
@@ -35,6 +35,7 @@ namespace eHPanel.Core
 					UseShellExecute = false,
 					CreateNoWindow = true
 				});
+				process.StandardOutput.ReadToEnd();
 				// Blocks the caller until the PHP script exits; there is no timeout.
 				process.WaitForExit();
 				process.Close();
@@ -64,6 +65,7 @@ namespace eHPanel.Core
 					UseShellExecute = false,
 					CreateNoWindow = true
 				});
+				process.StandardOutput.ReadToEnd();
 				process.WaitForExit();
 				process.Close();
 				

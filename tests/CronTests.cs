@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Microsoft.Win32;
 using Xunit;
 
@@ -26,6 +27,17 @@ namespace eHPanel.Core.Tests
 		public void DiarioRunsCronDiario()
 		{
 			Assert.StartsWith("cron_diario.php ", LastLogLine(new Cron().Diario));
+		}
+
+		[Fact]
+		public void LongOutputDoesNotHangTheJobs()
+		{
+			Cron cron = new Cron();
+			cron.batchPath = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "loud")).FullName;
+			foreach (string name in new[] { "cron_continuo.php", "cron_diario.php" })
+				File.WriteAllText(Path.Combine(cron.batchPath, name), "<?php echo str_repeat('x', 1000000);");
+			Assert.True(Task.Run(cron.Continuo).Wait(TimeSpan.FromSeconds(30)));
+			Assert.True(Task.Run(cron.Diario).Wait(TimeSpan.FromSeconds(30)));
 		}
 
 		[Fact]
