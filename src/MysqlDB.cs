@@ -122,10 +122,11 @@ namespace eHPanel.Core
 				StreamReader sr = process.StandardError;
 				// Closing stdin ends the mysql session so WaitForExit can return.
 				process.StandardInput.Close();
+				// Read before waiting, so that a full stderr pipe cannot block mysql.
+				string error = sr.ReadToEnd();
 				process.WaitForExit();
 				process.Close();
 
-				string error = sr.ReadToEnd();
 				// Any stderr text from mysql is treated as a failed restore.
 				if (error != "")
 				{

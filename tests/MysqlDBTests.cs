@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace eHPanel.Core.Tests
@@ -57,9 +59,11 @@ namespace eHPanel.Core.Tests
 		public void RestoreOfInvalidSqlFails()
 		{
 			string bad = Path.GetTempFileName();
-			File.WriteAllText(bad, "NOT SQL AT ALL;");
-			Exception ex = Assert.ThrowsAny<Exception>(() => new MysqlDB().Restore(bad));
-			Assert.StartsWith("Error, unable to Restore!", ex.Message);
+			// Enough error lines to fill the stderr pipe.
+			File.WriteAllText(bad, string.Concat(Enumerable.Repeat("NOT SQL AT ALL;\n", 5000)));
+			Task restore = Task.Run(() => new MysqlDB().Restore(bad));
+			Exception ex = Assert.Throws<AggregateException>(() => restore.Wait(TimeSpan.FromSeconds(30)));
+			Assert.StartsWith("Error, unable to Restore!", ex.InnerException.Message);
 			File.Delete(bad);
 		}
 	}
