@@ -51,9 +51,11 @@ namespace eHPanel.Core
 				var pi = new ProcessStartInfo();
 				pi.FileName = mysqldumpPath;
 				pi.Arguments = string.Format(
-					"-u{0} -p{1} -h{2} {3} {4} -r \"{5}\"",
-					uid, password, server, options, database, backup
+					"-u{0} -h{1} {2} {3} -r \"{4}\"",
+					uid, server, options, database, backup
 				);
+				// The password goes in the environment, not on a command line that others can read.
+				pi.EnvironmentVariables["MYSQL_PWD"] = password;
 				pi.UseShellExecute = false;
 				pi.CreateNoWindow = true;
 
@@ -109,9 +111,10 @@ namespace eHPanel.Core
 				sqlProc.RedirectStandardOutput = false;
 				sqlProc.RedirectStandardError = true;
 				sqlProc.Arguments = string.Format(
-					"-u{0} -p{1} -h{2}",
-					uid, password, server
+					"-u{0} -h{1}",
+					uid, server
 				);
+				sqlProc.EnvironmentVariables["MYSQL_PWD"] = password;
 				sqlProc.UseShellExecute = false;
 				sqlProc.CreateNoWindow = true;
 				
