@@ -39,7 +39,7 @@ namespace eHPanel.Core
 		private static void SetKey(string path, string key, string value)
 		{
 			// When the value does not exist yet it is created under LocalMachine; when it exists
-			// it is opened under CurrentUser.
+			// it is opened there too, where GetKey reads it.
 			if (GetKey(path, key) == null)
 			{
 				RegistryKey hkcu = Registry.LocalMachine;
@@ -50,7 +50,7 @@ namespace eHPanel.Core
 			}
 			else
 			{
-				RegistryKey hkcu = Registry.CurrentUser;
+				RegistryKey hkcu = Registry.LocalMachine;
 				RegistryKey rk = hkcu.OpenSubKey(path, true);
 				rk.SetValue(key, value);
 				rk.Close();
