@@ -42,19 +42,19 @@ namespace eHPanel.Core
 			// it is opened there too, where GetKey reads it.
 			if (GetKey(path, key) == null)
 			{
-				RegistryKey hkcu = Registry.LocalMachine;
-				RegistryKey rk = hkcu.CreateSubKey(path, RegistryKeyPermissionCheck.ReadWriteSubTree);
+				RegistryKey hklm = Registry.LocalMachine;
+				RegistryKey rk = hklm.CreateSubKey(path, RegistryKeyPermissionCheck.ReadWriteSubTree);
 				rk.SetValue(key, value);
 				rk.Close();
-				hkcu.Close();
+				hklm.Close();
 			}
 			else
 			{
-				RegistryKey hkcu = Registry.LocalMachine;
-				RegistryKey rk = hkcu.OpenSubKey(path, true);
+				RegistryKey hklm = Registry.LocalMachine;
+				RegistryKey rk = hklm.OpenSubKey(path, true);
 				rk.SetValue(key, value);
 				rk.Close();
-				hkcu.Close();
+				hklm.Close();
 			}
 		}
 
