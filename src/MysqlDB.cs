@@ -103,8 +103,6 @@ namespace eHPanel.Core
 		{
 			try
 			{
-				string errors = Path.Combine(backupPath, "import_error.log");
-				
 				var sqlProc = new ProcessStartInfo();
 				sqlProc.FileName = mysqlPath;
 				sqlProc.RedirectStandardInput = true;
